@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 
 namespace MeltaFen.IO
 {
@@ -21,7 +22,8 @@ namespace MeltaFen.IO
             FileInfo[] files = info.Parent.GetFiles( Path.GetFileName(filePath) + ".*.bak");
             while (files.Length > maxBackupNum)
             {
-                files[0].Delete();
+                // The yyMMddHHmmss stamp sorts by time, so the first name is the oldest backup.
+                files.OrderBy(f => f.Name, StringComparer.Ordinal).First().Delete();
                 files = info.Parent.GetFiles(Path.GetFileName(filePath) + ".*.bak");
             }
         }
