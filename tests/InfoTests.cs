@@ -7,6 +7,25 @@ namespace MeltaFen.Tests
 {
     public class InfoTests
     {
+        // The project file sets this test assembly's version to 2.3.4.5.
+        private static readonly string otherFile = typeof(FactAttribute).Assembly.Location;
+
+        [Fact]
+        public void AssemblyVersion_IsCallersVersion_OrThatOfFileAtPath()
+        {
+            Assert.Equal("2.3.4.5", Info.AssemblyVersion);
+            Assert.Equal("2.3.4.5", Info.GetAssemblyVersion());
+            Assert.Equal(typeof(FactAttribute).Assembly.GetName().Version.ToString(), Info.GetAssemblyVersion(otherFile));
+        }
+
+        [Fact]
+        public void BuildNumber_IsCallersBuild_OrThatOfFileAtPath()
+        {
+            Assert.Equal(4, Info.BuildNumber);
+            Assert.Equal(4, Info.GetBuildNumber());
+            Assert.Equal(typeof(FactAttribute).Assembly.GetName().Version.Build, Info.GetBuildNumber(otherFile));
+        }
+
         [Fact]
         public void GetDirectory_IsFolderOfCallingAssembly()
         {

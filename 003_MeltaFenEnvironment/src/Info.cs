@@ -25,7 +25,7 @@ namespace MeltaFen.Environment
 
         public static string GetAssemblyVersion(string path = null)
         {
-            if (path == null) return AssemblyVersion;
+            if (path == null) return Assembly.GetCallingAssembly().GetName().Version.ToString();
 
             return Assembly.LoadFile(path).GetName().Version.ToString();
         }
@@ -41,7 +41,7 @@ namespace MeltaFen.Environment
 
         public static int GetBuildNumber(string path = null)
         {
-            if (path == null) return BuildNumber;
+            if (path == null) return Assembly.GetCallingAssembly().GetName().Version.Build;
 
             return Assembly.LoadFile(path).GetName().Version.Build;
         }
