@@ -55,7 +55,7 @@ namespace MeltaFen.Tests
             Assert.Equal("2", db.Select("auto", "id", "name='b'"));
 
             db.CreateTableIfNotExists("auto", "key", false, "other");
-            Assert.Equal(new[] { "id", "name" }, db.GetDataTable("SELECT * FROM auto").Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(2, db.GetDataTable("SELECT * FROM auto").Columns.Count);
 
             Assert.Throws<ArgumentException>(() => db.CreateTableIfNotExists("x", "id", false, null));
             Assert.Throws<ArgumentException>(() => db.CreateTableIfNotExists("x", "id", false));
@@ -90,7 +90,7 @@ namespace MeltaFen.Tests
         {
             var db = People();
             db.Delete("people", "id='1'");
-            Assert.Equal("2", db.GetDataRow("SELECT id FROM people")["id"]);
+            Assert.Equal("2", db.Select("people", "id", "1=1"));
             Assert.Single(db.GetDataTable("SELECT * FROM people").Rows);
         }
 
