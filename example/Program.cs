@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using MeltaFen.Data.SQLite;
 using MeltaFen.Environment;
 using MeltaFen.IO;

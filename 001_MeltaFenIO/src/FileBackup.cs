@@ -22,8 +22,8 @@ namespace MeltaFen.IO
             FileInfo[] files = info.Parent.GetFiles( Path.GetFileName(filePath) + ".*.bak");
             while (files.Length > maxBackupNum)
             {
-                // The yyMMddHHmmss stamp sorts by time, so the first name is the oldest backup.
-                files.OrderBy(f => f.Name, StringComparer.Ordinal).First().Delete();
+                // The yyMMddHHmmss stamp sorts by time, so the least name is the oldest backup.
+                files.MinBy(f => f.Name, StringComparer.Ordinal).Delete();
                 files = info.Parent.GetFiles(Path.GetFileName(filePath) + ".*.bak");
             }
         }
