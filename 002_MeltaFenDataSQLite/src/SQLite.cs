@@ -209,10 +209,10 @@ namespace MeltaFen.Data.SQLite
 
             // A separate command is used here, so the shared command's text is not overwritten by
             // the query.
-            SQLiteCommand dbCommand = new SQLiteCommand();
+            using SQLiteCommand dbCommand = new SQLiteCommand();
             dbCommand.Connection = sqliteConnection;
             dbCommand.CommandText = sbSQL.ToString();
-            SQLiteDataReader dbReader = dbCommand.ExecuteReader();
+            using SQLiteDataReader dbReader = dbCommand.ExecuteReader();
             if (dbReader.Read())
             {
                 // Only the first column of the first row is read. Convert.ToString turns a
