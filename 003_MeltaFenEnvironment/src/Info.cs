@@ -18,8 +18,7 @@ namespace MeltaFen.Environment
         {
             get
             { 
-                Assembly objApplication = Assembly.GetCallingAssembly();
-                return objApplication.GetName().Version.ToString();
+                return Assembly.GetCallingAssembly().GetName().Version.ToString();
             }
         }
 
@@ -34,8 +33,7 @@ namespace MeltaFen.Environment
         {
             get
             {
-                Assembly objApplication = Assembly.GetCallingAssembly();
-                return objApplication.GetName().Version.Build;
+                return Assembly.GetCallingAssembly().GetName().Version.Build;
             }
         }
 
@@ -48,10 +46,7 @@ namespace MeltaFen.Environment
 
         public static string GetDirectory()
         {
-            DirectoryInfo objDirectoryInfo = new DirectoryInfo(
-                Assembly.GetCallingAssembly().Location);
-
-            return objDirectoryInfo.Parent.FullName;
+            return new DirectoryInfo(Assembly.GetCallingAssembly().Location).Parent.FullName;
         }
 
         public static string OSVersionString
